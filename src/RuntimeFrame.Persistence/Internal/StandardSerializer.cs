@@ -45,6 +45,39 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
             }
         }
 
+        /// <summary>
+        /// De-serializes the value from a byte array.
+        /// </summary>
+        /// <typeparam name="T">Base type of the value.</typeparam>
+        /// <param name="data">The serialized form of the value.</param>
+        /// <param name="typeResolver">Resolves the stored known types; if <c>null</c>, assembly qualified type names are resolved.</param>
+        /// <returns>The de-serialized value.</returns>
+        /// <exception cref="DataCorruptionException">The data is corrupt.</exception>
+        public T Deserialize<T>(byte[] data, ITypeResolver typeResolver = null)
+        {
+            return DeserializeInternal<T>(ReadDataInfo(data), typeResolver);
+        }
+
+        /// <summary>
+        /// De-serializes the value from a byte array, if the data holds a value of the type.
+        /// </summary>
+        /// <typeparam name="T">Base type of the value.</typeparam>
+        /// <param name="data">The serialized form of the value.</param>
+        /// <param name="typeResolver">Resolves the stored known types; if <c>null</c>, assembly qualified type names are resolved.</param>
+        /// <returns>The de-serialized value, or <c>null</c> if the data holds a value of another type.</returns>
+        /// <exception cref="DataCorruptionException">The data is corrupt.</exception>
+        public T TryDeserialize<T>(byte[] data, ITypeResolver typeResolver) where T : class
+        {
+            var dataInfo = ReadDataInfo(data);
+            return TypeSourceMatchesToType(dataInfo.SourceType, typeof(T)) ? DeserializeInternal<T>(dataInfo, typeResolver) : null;
+        }
+
+        private static DataInfo ReadDataInfo(byte[] data)
+        {
+            using (var ms = new MemoryStream(data))
+                return (DataInfo) new DataContractJsonSerializer(typeof(DataInfo)).ReadObject(ms);
+        }
+
         private T DeserializeInternal<T>(DataInfo dataInfo, ITypeResolver typeResolver)
         {
             dataInfo.ValidateIntegrity(_hashCalculator);

@@ -78,6 +78,12 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Resources {
             }
         }
 
+        internal static string NotSupportedExceptionSerializeTypeInfoProviderFdt2 {
+            get {
+                return ResourceManager.GetString("NotSupportedExceptionSerializeTypeInfoProviderFdt2", resourceCulture);
+            }
+        }
+
         internal static string ParameterCouldNotBeEmpty {
             get {
                 return ResourceManager.GetString("ParameterCouldNotBeEmpty", resourceCulture);

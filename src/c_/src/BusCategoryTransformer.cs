@@ -44,7 +44,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 						// Only supports the classes Gateway and Local.
 						foreach (XmlNode parentDtmNode in parentDtmNodes)
 						{
-							switch (parentDtmNode.Value.ToLower())
+							switch (parentDtmNode.InnerText.ToLower())
 							{
 								case "gateway":
 									categoryType = Fdt.BusCategory.CategoryType.Gateway;

@@ -367,6 +367,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
             EvaluateRequiredProtocols();
             EvaluateHelpInfos();
             EvaluateFdt121Data();
+            Fdt12XDeviceTypeVariants = Fdt12XDeviceTypeVariant.GetTypeVariants(XmlDeviceTypeInfo, DTMType);
         }
         private void EvaluateXmlStaticTypeInfo()
         {
