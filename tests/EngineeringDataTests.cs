@@ -14,8 +14,6 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
 {
     public class EngineeringDataTests
     {
-        private static readonly Guid HartId = new Guid("036D1498-387B-11D4-86E1-00E0987270B9");
-
         private static ProjectEngineeringData Project()
         {
             var json = "{\"di\":[{\"i\":" + TestData.Json(new IconData(SystemIcons.Application)) + ",\"k\":\"pressure\"}],\"rn\":[\"root-1\",\"root-2\"]}";
@@ -34,7 +32,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
                        "\"ba2\":\"" + Convert.ToBase64String(new StandardSerializer().Serialize(addresses)) + "\"," +
                        "\"dti\":{\"d\":\"" + Convert.ToBase64String(Device().Serialize()) + "\"},\"odti\":{\"d\":\"\"}," +
                        "\"ctm\":[\"11111111-1111-1111-1111-111111111111\",\"22222222-2222-2222-2222-222222222222\"]," +
-                       "\"ap\":[" + TestData.Json(new BusCategory(HartId, "HART", BusCategory.CategoryType.Supported)) + "],\"bixn\":[\"<BusInformation/>\"]}";
+                       "\"ap\":[" + TestData.Json(new BusCategory(TestData.HartId, "HART", BusCategory.CategoryType.Supported)) + "],\"bixn\":[\"<BusInformation/>\"]}";
             return DtmEngineeringData.Deserialize(TestData.Stored(typeof(DtmEngineeringData), json));
         }
 
@@ -86,7 +84,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
         public void TopologyNode_Deserialize_ReadsEveryStoredMember()
         {
             var json = "{\"tnt\":1,\"ni\":\"node-1\",\"cns\":[\"child-1\"],\"pns\":[\"parent-1\"],\"cis\":[\"ch-1\",\"ch-2\"],\"cls\":[\"Channel 1\",\"Channel 2\"]," +
-                       "\"ci\":\"ch-1\",\"cc\":\"Channel 1\",\"sp\":[" + TestData.Json(new BusCategory(HartId, "HART", BusCategory.CategoryType.Supported)) + "]}";
+                       "\"ci\":\"ch-1\",\"cc\":\"Channel 1\",\"sp\":[" + TestData.Json(new BusCategory(TestData.HartId, "HART", BusCategory.CategoryType.Supported)) + "]}";
 
             var node = TopologyNodeEngineeringData.Deserialize(TestData.Stored(typeof(TopologyNodeEngineeringData), json));
 
@@ -99,7 +97,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
             Assert.Equal("ch-1", node.ChannelId);
             Assert.Equal("Channel 1", node.ChannelCaption);
             var protocol = Assert.Single(node.SupportedProtocols);
-            Assert.Equal(HartId, protocol.ProtocolId);
+            Assert.Equal(TestData.HartId, protocol.ProtocolId);
             Assert.Equal("HART", protocol.ProtocolName);
         }
 

@@ -11,8 +11,6 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
 {
     public class Fdt12xTypeInfoProviderTests
     {
-        private static readonly Guid HartId = new Guid("036D1498-387B-11D4-86E1-00E0987270B9");
-
         private static Fdt12xTypeInfoProvider Device(string xml = null, string fdtVersion = "1.2.1")
         {
             return (Fdt12xTypeInfoProvider) TypeInfoProvider.Create(DtmCategory.Device, "Acme.PressureDtm", xml ?? TestData.DeviceXml, FDTVersion.Parse(fdtVersion));
@@ -34,7 +32,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
             Assert.Equal(DtmCategory.Device, provider.DTMType);
 
             var supported = Assert.Single(provider.SupportedProtocols);
-            Assert.Equal(HartId, supported.ProtocolId);
+            Assert.Equal(TestData.HartId, supported.ProtocolId);
             Assert.Equal("HART", supported.ProtocolName);
             var required = Assert.Single(provider.RequiredProtocols);
             Assert.Equal("ACME Service Bus", required.ProtocolName);
@@ -63,7 +61,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
             Assert.Equal("HART Multiplexer", provider.Name);
             Assert.Equal(DTMClassification.Communication, provider.Classification);
             Assert.Equal("Channel.ico", provider.Icon);
-            Assert.Equal(HartId, Assert.Single(provider.SupportedProtocols).ProtocolId);
+            Assert.Equal(TestData.HartId, Assert.Single(provider.SupportedProtocols).ProtocolId);
             Assert.Empty(provider.RequiredProtocols);
             Assert.Equal("http://localhost/help/mux.html", Assert.Single(provider.HelpInfos).FileUrl);
             Assert.Empty(provider.Fdt12XDeviceTypeVariants);

@@ -11,7 +11,6 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
 {
     public class Fdt2TypeInfoProviderTests
     {
-        private static readonly Guid HartId = new Guid("036D1498-387B-11D4-86E1-00E0987270B9");
         private static readonly Guid ProfinetId = new Guid("5B2D7C3E-9A10-4F6E-8A9B-0C1D2E3F4A5B");
         private static readonly Guid UsedFormat = new Guid("9D8C7B6A-5E4F-4321-8765-43210FEDCBA9");
         private static readonly Guid ReadFormat = new Guid("1A2B3C4D-5E6F-4A1B-8C2D-3E4F5A6B7C8D");
@@ -27,7 +26,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
             typeInfo.DtmCategory = DtmCategory.Device;
             typeInfo.BusCategories = new FdtList<BusCategory>
             {
-                new BusCategory(HartId, "HART", BusCategory.CategoryType.Supported),
+                new BusCategory(TestData.HartId, "HART", BusCategory.CategoryType.Supported),
                 new BusCategory(ProfinetId, "PROFINET", BusCategory.CategoryType.Required),
             };
             typeInfo.DatasetFormats = new DatasetFormats { Used = new DatasetFormat(UsedFormat), ReadSupported = new FdtList<DatasetFormat> { new DatasetFormat(ReadFormat) } };
@@ -62,7 +61,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
             Assert.Equal(DtmCategory.Device, provider.DTMType);
             Assert.Equal(FDTVersion.FdtVersion2, provider.SupportedFDTVersion);
             Assert.Equal(Classification, Assert.Single(provider.Classifications).Id);
-            Assert.Equal(HartId, Assert.Single(provider.SupportedProtocols).ProtocolId);
+            Assert.Equal(TestData.HartId, Assert.Single(provider.SupportedProtocols).ProtocolId);
             Assert.Equal(ProfinetId, Assert.Single(provider.RequiredProtocols).ProtocolId);
             var help = Assert.Single(provider.HelpInfos);
             Assert.Equal("Flow help", help.Label);

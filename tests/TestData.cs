@@ -12,6 +12,8 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
     /// </summary>
     internal static class TestData
     {
+        public static readonly Guid HartId = new Guid("036D1498-387B-11D4-86E1-00E0987270B9");
+
         public static string DeviceXml => Read("DeviceDtm.xml");
 
         public static string CommunicationXml => Read("CommunicationDtm.xml");
