@@ -9,7 +9,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
         /// Initializes a new instance of <see cref="DataSetFormat"/> with an unspecified support level.
         /// </summary>
         /// <param name="id">The format's identifier, its language name in the XML.</param>
-        /// <param name="region">The format's region, which the format's identifier does not depend on.</param>
+        /// <param name="region">The format's region, which is not kept.</param>
         public DataSetFormat(string id, string region)
             : this(id, region, SupportLevelEnum.Unspecified)
         {
@@ -19,8 +19,8 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
         /// Initializes a new instance of <see cref="DataSetFormat"/>.
         /// </summary>
         /// <param name="id">The format's identifier, its language name in the XML.</param>
-        /// <param name="region">The format's region, which the format's identifier does not depend on.</param>
-        /// <param name="supportLevel">The format's support level, which the format's identifier does not depend on.</param>
+        /// <param name="region">The format's region, which is not kept.</param>
+        /// <param name="supportLevel">The format's support level, which is not kept.</param>
         public DataSetFormat(string id, string region, SupportLevelEnum supportLevel)
         {
             ID = id;
