@@ -134,8 +134,20 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
 
             addresses.Add(new AddressInfo { Address = "8" });
             addresses.RemoveAt(0);
+            addresses.ReplaceOrAddItem(a => a.Address == "8", new AddressInfo { Address = "9" });
 
-            Assert.Equal(2, changes);
+            Assert.Equal(3, changes);
+            Assert.Equal("9", Assert.Single(addresses).Address);
+        }
+
+        [Fact]
+        public void Dtm_Fdt1BusInformationXmlNodesSetter_TakesASequenceDerivedFromTheNodes()
+        {
+            var dtm = Dtm();
+
+            dtm.Fdt1BusInformationXmlNodes = dtm.Fdt1BusInformationXmlNodes.Concat(new[] { "<Added/>" });
+
+            Assert.Equal(new[] { "<BusInformation/>", "<Added/>" }, dtm.Fdt1BusInformationXmlNodes);
         }
 
         [Fact]

@@ -42,6 +42,8 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
             Assert.Equal("Device help", help.Label);
             Assert.Equal("file:///opt/acme/help/pt.chm", help.FileUrl);
             Assert.Equal("pt_main", help.Help);
+            Assert.Equal("en-US", help.LCID);
+            Assert.Equal(string.Empty, help.Parameters);
 
             Assert.Equal(new Guid("9D8C7B6A-5E4F-4321-8765-43210FEDCBA9"), provider.CurrentDataSetFormat.Id);
             Assert.Equal(new Guid("1A2B3C4D-5E6F-4A1B-8C2D-3E4F5A6B7C8D"), Assert.Single(provider.SupportedDataSetFormats).Id);

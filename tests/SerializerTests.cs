@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Fdt;
 using Fdt.Dtm;
 using OEMFDTContainer.Runtime.Exceptions;
 using OEMFDTContainer.Runtime.Persistence.Version320.Internal;
+using OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders;
 using Xunit;
 
 namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
@@ -45,6 +47,19 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Tests
 
             Assert.Equal("Flow Meter", Assert.IsType<DeviceTypeInfo>(typeInfo).ProductName);
             Assert.Equal(new[] { typeof(DeviceTypeInfo).AssemblyQualifiedName }, resolver.Names);
+            Assert.Throws<DataCorruptionException>(() => new StandardSerializer().Deserialize<string>(TestData.Stored(typeof(string), "\"x\"", typeof(Version))));
+        }
+
+        [Fact]
+        public void TryDeserialize_TakesDerivedValuesAndRefusesOtherTypes()
+        {
+            var serializer = new StandardSerializer();
+            var id = Guid.NewGuid();
+            var data = serializer.Serialize<FdtDatatype<DeviceClassification>>(new DeviceClassification(id), new[] { typeof(DeviceClassification) });
+            var fdt1Data = TypeInfoProvider.Create(DtmCategory.Device, "Acme.PressureDtm", TestData.DeviceXml, FDTVersion.FdtVersion121).Serialize();
+
+            Assert.Equal(id, Assert.IsType<DeviceClassification>(serializer.TryDeserialize<FdtDatatype<DeviceClassification>>(data, null)).Id);
+            Assert.Null(serializer.TryDeserialize<TypeInfo>(fdt1Data, null));
         }
 
         [Fact]

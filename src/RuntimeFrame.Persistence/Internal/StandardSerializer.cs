@@ -87,7 +87,8 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 
         private static bool TypeSourceMatchesToType(string typeSource, Type type)
         {
-            return typeSource.Contains(type.Name);
+            var sourceType = Type.GetType(typeSource, false);
+            return sourceType != null && type.IsAssignableFrom(sourceType);
         }
 
         [DataContract]
@@ -111,7 +112,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
                 using (var ms = new MemoryStream())
                 {
                     serializer.WriteObject(ms, value);
-                    SourceType = value.GetType().AssemblyQualifiedName;
+                    SourceType = (value?.GetType() ?? type).AssemblyQualifiedName;
                     _knownTypes = serializer.KnownTypes.Select(a => a.AssemblyQualifiedName).ToArray();
                     _content = Convert.ToBase64String(ms.ToArray());
                     _hash = CalcHash(hashCalculator);
@@ -122,7 +123,11 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 
             public System.Collections.ObjectModel.ReadOnlyCollection<Type> GetKnownTypes(ITypeResolver typeResolver)
             {
-                return _knownTypes.Select(typeResolver.GetType).ToList().AsReadOnly();
+                var knownTypes = _knownTypes.Select(typeResolver.GetType).ToList();
+                if (knownTypes.Any(a => !a.IsDefined(typeof(DataContractAttribute), false) && !a.IsDefined(typeof(CollectionDataContractAttribute), false)))
+                    throw new DataCorruptionException(null, "The persisted known types must be data contracts. Type information: " + SourceType);
+
+                return knownTypes.AsReadOnly();
             }
 
             public void ValidateIntegrity(IHashCalculator hashCalculator)

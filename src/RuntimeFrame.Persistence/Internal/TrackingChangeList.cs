@@ -189,7 +189,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
         {
             lock (_lockObject)
             {
-                return _items.GetEnumerator();
+                return _items.ToList().GetEnumerator();
             }
         }
 
@@ -197,7 +197,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
         {
             lock (_lockObject)
             {
-                return _items.GetEnumerator();
+                return _items.ToList().GetEnumerator();
             }
         }
 
@@ -205,26 +205,32 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
         {
             lock (_lockObject)
             {
-                Clear();
+                _items.Clear();
                 if (items != null)
-                    AddRange(items);
+                    _items.AddRange(items);
             }
+
+            OnChanged();
         }
 
         public void ReplaceOrAddItem(Predicate<T> match, T item)
         {
             lock (_lockObject)
             {
-                for (var i = 0; i < _items.Count; i++)
+                var replaced = false;
+                for (var i = 0; i < _items.Count && !replaced; i++)
                 {
                     if (!match(_items[i])) continue;
 
                     _items[i] = item;
-                    return;
+                    replaced = true;
                 }
 
-                _items.Add(item);
+                if (!replaced)
+                    _items.Add(item);
             }
+
+            OnChanged();
         }
 
         private void OnChanged()

@@ -201,9 +201,6 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 						attr = documentationNode.Attributes["Help"];
 						string help = attr != null ? attr.Value : string.Empty;
 
-						attr = documentationNode.Attributes["Help"];
-						string lcid = attr != null ? attr.Value : string.Empty;
-
 						XmlNode urlNode = documentationNode.SelectSingleNode("FDT:Url", xmlNamespaceManager);
 
 						string nameOfPathAttributeInHrefObject = "uri";
@@ -230,7 +227,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 
 							if (label.Length > 0 && pathOrUrl.Length > 0)
 							{
-								var helpInfo = new HelpInfo(label, pathOrUrl, language, help, lcid);
+								var helpInfo = new HelpInfo(label, pathOrUrl, string.Empty, help, language);
 								helpInfos.Add(helpInfo);
 							}
 						}

@@ -368,8 +368,9 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320
 					return;
 				}
 
+				var nodes = value.ToList();
 				_fdt1BusInformationXmlNodes.Clear();
-				_fdt1BusInformationXmlNodes.AddRange(value);
+				_fdt1BusInformationXmlNodes.AddRange(nodes);
 				OnDataChanged("BusInformation");
 			}
 		}

@@ -495,7 +495,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
         {
             var items = this.GetComparingValueItems();
 
-            return string.Join(string.Empty, items.ToArray());
+            return string.Join("\0", items.ToArray());
         }
     }
 }

@@ -257,6 +257,10 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
             string xml = _data.TypeInfoXml;
             Fdt12XDeviceTypeVariant.UseTypeVariant(variant, ref xml);
             _data.TypeInfoXml = xml;
+            _deviceIconName = null;
+            _deviceIcon = null;
+            _icons = null;
+            _bitmaps = null;
         }
         public override int CompareTo(object other)
         {
@@ -311,8 +315,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
             convertedGuid = Guid.Empty;
             if (guid != null && guidRegex.IsMatch(guid))
             {
-                convertedGuid = new Guid(guid);
-                isGuid = true;
+                isGuid = Guid.TryParse(guid, out convertedGuid);
             }
             return isGuid;
         }
