@@ -218,12 +218,13 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
             lock (_lockObject)
             {
                 var replaced = false;
-                for (var i = 0; i < _items.Count && !replaced; i++)
+                for (var i = 0; i < _items.Count; i++)
                 {
                     if (!match(_items[i])) continue;
 
                     _items[i] = item;
                     replaced = true;
+                    break;
                 }
 
                 if (!replaced)
