@@ -56,7 +56,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320
         public static ProjectEngineeringData Deserialize(byte[] data)
         {
             var result = new StandardSerializer().Deserialize<ProjectEngineeringData>(data);
-            result.PoseDeserialize();
+            result.PostDeserialize();
             return result;
         }
 
@@ -70,9 +70,8 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320
             lock (_deviceIconsLock)
             {
                 _deviceIcons.Clear();
-                var sortedList = deviceIcons;
-                foreach (var key in sortedList.Keys)
-                    _deviceIcons.Add((string) key, (Icon) sortedList[key]);
+                foreach (var key in deviceIcons.Keys)
+                    _deviceIcons.Add((string) key, (Icon) deviceIcons[key]);
 
                 RootNodes = new List<string>(rootNodeIds);
             }
@@ -156,7 +155,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320
             }
         }
 
-        private void PoseDeserialize()
+        private void PostDeserialize()
         {
             lock (_deviceIconsLock)
             {
