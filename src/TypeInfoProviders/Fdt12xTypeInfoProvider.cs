@@ -116,7 +116,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
     [global::System.Serializable()]
     public class Fdt12xTypeInfoProvider : TypeInfoProvider
     {
-        private static readonly Regex guidRegex = new Regex("([A-Ha-h0-9]{8}-?([A-Ha-h0-9]{4}-?){3}[A-Ha-h0-9]{12})", System.Text.RegularExpressions.RegexOptions.Compiled);
+        private static readonly Regex guidRegex = new Regex("([A-Ha-h0-9]{8}-?([A-Ha-h0-9]{4}-?){3}[A-Ha-h0-9]{12})", RegexOptions.Compiled);
         private readonly TypeInfoProviderFdt1Data _data;
 
         #region private members
@@ -267,11 +267,11 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
             if (this == other)
                 return 0;
 
-            Fdt12xTypeInfoProvider other1 = other as Fdt12xTypeInfoProvider;
-            if (other1 == null)
+            Fdt12xTypeInfoProvider otherProvider = other as Fdt12xTypeInfoProvider;
+            if (otherProvider == null)
                 return 1;
 
-            int nRet = String.Compare(Icon, other1.Icon, StringComparison.OrdinalIgnoreCase);
+            int nRet = String.Compare(Icon, otherProvider.Icon, StringComparison.OrdinalIgnoreCase);
             if (nRet != 0)
                 return nRet;
 
@@ -285,7 +285,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
         internal static Fdt12xTypeInfoProvider TryDeserialize(byte[] serializationData)
         {
             StandardSerializer ser = new StandardSerializer(null);
-            TypeInfoProviderFdt1Data data = ser.TryDeserialize<TypeInfoProviderFdt1Data>(serializationData, (ITypeResolver)null);
+            TypeInfoProviderFdt1Data data = ser.TryDeserialize<TypeInfoProviderFdt1Data>(serializationData, null);
             if (data == null)
                 return null;
 
@@ -350,7 +350,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
             return items.ToArray();
         }
         /// <summary>
-        /// Fieels all informations (Class member data)
+        /// Fills all information (class member data).
         /// </summary>
         private void InitializeData(string progId, string xmlTypeInfo, FDTVersion supportedFdtVersion, DtmCategory dtmCategory)
         {
@@ -374,27 +374,27 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
         }
         private void EvaluateXmlStaticTypeInfo()
         {
-            bool isDtm = DTMType.CompareTo(DtmCategory.CommunicationDtm) == 0;
+            bool isCommunicationDtm = DTMType.CompareTo(DtmCategory.CommunicationDtm) == 0;
 
             XmlDocument doc = new XmlDocument();
 
             XmlNamespaceManager namespaceManager = new XmlNamespaceManager(doc.NameTable);
             namespaceManager.AddNamespace(KnownConstants.AutomationInternalNamespace, KnownConstants.AutomationNamespace);
             namespaceManager.AddNamespace(KnownConstants.DeviceProfileTargetNamespace, KnownConstants.InternalNamespace);
-            namespaceManager.AddNamespace(KnownConstants.AutomationInternalNamespace, isDtm ? KnownConstants.GatewayTargetNamespace : KnownConstants.DeviceTypeTargetNamespace);
+            namespaceManager.AddNamespace(KnownConstants.AutomationInternalNamespace, isCommunicationDtm ? KnownConstants.GatewayTargetNamespace : KnownConstants.DeviceTypeTargetNamespace);
             try
             {
                 doc.LoadXml(XmlDeviceTypeInfo);
 
                 //read type id
-                string path = isDtm ? KnownXmlNodes.GatewayTypeInfoXPath : KnownXmlNodes.DeviceTypeInfoXPath;
+                string path = isCommunicationDtm ? KnownXmlNodes.GatewayTypeInfoXPath : KnownXmlNodes.DeviceTypeInfoXPath;
                 XmlNode typeInfoNode = doc.SelectSingleNode(path, namespaceManager);
                 XmlAttributeCollection attrs = typeInfoNode.Attributes;
                 XmlAttribute attr = attrs[XmlConstants.ClassificationAttribute];
                 Classification = attr != null ? (DTMClassification)Enum.Parse(typeof(DTMClassification), attr.Value, true) : DTMClassification.All;
 
                 attr = attrs[XmlConstants.ManufacturerDeviceTypeId];
-                if (attr != null && ID == new Guid())
+                if (attr != null && ID == Guid.Empty)
                     ID = new Guid(attr.Value);
 
 

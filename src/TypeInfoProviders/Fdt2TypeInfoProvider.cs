@@ -134,11 +134,11 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
             if (this == other)
                 return 0;
 
-            Fdt2TypeInfoProvider other1 = other as Fdt2TypeInfoProvider;
-            if (other1 == null)
+            Fdt2TypeInfoProvider otherProvider = other as Fdt2TypeInfoProvider;
+            if (otherProvider == null)
                 return 1;
 
-            int nRet = Fdt2TypeInfo.Id.CompareTo(other1.Fdt2TypeInfo.Id);
+            int nRet = Fdt2TypeInfo.Id.CompareTo(otherProvider.Fdt2TypeInfo.Id);
             if (nRet != 0)
                 return nRet;
 
@@ -151,7 +151,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
         internal static Fdt2TypeInfoProvider TryDeserialize(byte[] serializationData)
         {
             StandardSerializer ser = new StandardSerializer(null);
-            TypeInfoProviderFdt2Data data = ser.TryDeserialize<TypeInfoProviderFdt2Data>(serializationData, (ITypeResolver)null);
+            TypeInfoProviderFdt2Data data = ser.TryDeserialize<TypeInfoProviderFdt2Data>(serializationData, null);
             if (data == null)
                 return null;
 
@@ -177,7 +177,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
             return items.ToArray();
         }
         /// <summary>
-        /// Fieels all informations (Class member data)
+        /// Fills all information (class member data).
         /// </summary>
         private void InitializeData(TypeInfo fdt2TypeInfo, FDTVersion supportedFdtVersion)
         {
@@ -238,17 +238,17 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.TypeInfoProviders
         }
         private void EvaluateRequiredProtocols()
         {
-            List<BusCategory> supportedProtocols = new List<BusCategory>();
+            List<BusCategory> requiredProtocols = new List<BusCategory>();
             foreach (BusCategory category in Fdt2TypeInfo.BusCategories)
             {
                 if (category.CommunicationType == BusCategory.CategoryType.Required)
                 {
-                    BusCategory supportedCategory = category.Clone();
-                    supportedProtocols.Add(supportedCategory);
+                    BusCategory requiredCategory = category.Clone();
+                    requiredProtocols.Add(requiredCategory);
                 }
             }
 
-            RequiredProtocols = supportedProtocols.ToArray();
+            RequiredProtocols = requiredProtocols.ToArray();
         }
         private void EvaluateClassifications()
         {
