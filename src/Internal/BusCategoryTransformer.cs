@@ -86,14 +86,14 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 		/// An XML node that contains all information 
 		/// allow to create a list of FDT2 bus protocol infos.
 		/// </param>
-		/// <param name="domainMgr">
+		/// <param name="nsMgr">
 		/// The XmlNamespaceManager that contains the fdt namespace
 		/// </param>
 		/// <param name="categoryType">The category type.</param>
 		/// <returns>The protocol info</returns>
-		private static Fdt1BusProtocolInfo GetBusProtocolInfo(XmlNode busCategoryNode, XmlNamespaceManager domainMgr, Fdt.BusCategory.CategoryType categoryType)
+		private static Fdt1BusProtocolInfo GetBusProtocolInfo(XmlNode busCategoryNode, XmlNamespaceManager nsMgr, Fdt.BusCategory.CategoryType categoryType)
 		{
-			return ParseBusProtocolInfo(busCategoryNode, domainMgr, categoryType);
+			return ParseBusProtocolInfo(busCategoryNode, nsMgr, categoryType);
 		}
 
 		/// <summary>
@@ -122,12 +122,12 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 		/// </summary>
 		/// <param name="busCategoryNode">An XML node that contains all information allow 
 		/// to create a list of FDT2 bus category.</param>
-		/// <param name="domainMgr">
+		/// <param name="nsMgr">
 		/// The XmlNamespaceManager that contains the fdt namespace
 		/// </param>
 		/// <param name="categoryType">The category type.</param>
 		/// <returns>The protocol info</returns>
-		private static Fdt1BusProtocolInfo ParseBusProtocolInfo(XmlNode busCategoryNode, XmlNamespaceManager domainMgr, Fdt.BusCategory.CategoryType categoryType)
+		private static Fdt1BusProtocolInfo ParseBusProtocolInfo(XmlNode busCategoryNode, XmlNamespaceManager nsMgr, Fdt.BusCategory.CategoryType categoryType)
 		{
 			XmlAttributeCollection attributeCollection = busCategoryNode.Attributes;
 			if (attributeCollection == null)
@@ -137,22 +137,22 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 
 			// Create a FDT2 busCategory instance
 			string guidString = attributeCollection["ID"].Value;
-			string category = ProtocolName(guidString, attributeCollection);
-			var busCategory = CreateBusCategory(guidString, category, categoryType);
+			string protocolName = ProtocolName(guidString, attributeCollection);
+			var busCategory = CreateBusCategory(guidString, protocolName, categoryType);
 
 			// Create list of FDT2 physical layers
-			System.Collections.Generic.IEnumerable<PhysicalLayer> physicalLayers = CreatePhysicalLayers(busCategoryNode.SelectNodes("FDT:SupportedPhysicalLayer", domainMgr));
+			IEnumerable<PhysicalLayer> physicalLayers = CreatePhysicalLayers(busCategoryNode.SelectNodes("FDT:SupportedPhysicalLayer", nsMgr));
 			return new Fdt1BusProtocolInfo { BusCategory = busCategory, PhysicalLayers = new Fdt.FdtList<PhysicalLayer>(physicalLayers) };
 		}
 
 		/// <summary>
 		/// Creates a FDT2 <see cref="BusCategory"/> instance.
 		/// </summary>
-		/// <param name="campId">
+		/// <param name="busCategoryId">
 		/// The bus category ID
 		/// </param>
-		/// <param name="metaText">
-		/// The category text
+		/// <param name="protocolName">
+		/// The protocol name
 		/// </param>
 		/// <param name="categoryType">
 		/// The category type.
@@ -160,9 +160,9 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 		/// <returns>
 		/// A  FDT2 <see cref="BusCategory"/> instance.
 		/// </returns>
-		private static Fdt.BusCategory CreateBusCategory(string campId, string metaText, Fdt.BusCategory.CategoryType categoryType)
+		private static Fdt.BusCategory CreateBusCategory(string busCategoryId, string protocolName, Fdt.BusCategory.CategoryType categoryType)
 		{
-			return new Fdt.BusCategory(new Guid(campId), metaText, categoryType);
+			return new Fdt.BusCategory(new Guid(busCategoryId), protocolName, categoryType);
 		}
 
 		/// <summary>
@@ -173,7 +173,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 		/// <returns>
 		/// A FDT2 <see cref="PhysicalLayer"/>.
 		/// </returns>
-		private static System.Collections.Generic.IEnumerable<PhysicalLayer> CreatePhysicalLayers(XmlNodeList supportedPhysicalLayerNodes)
+		private static IEnumerable<PhysicalLayer> CreatePhysicalLayers(XmlNodeList supportedPhysicalLayerNodes)
 		{
 			var returnValue = new List<PhysicalLayer>();
 			if (supportedPhysicalLayerNodes != null)
@@ -223,21 +223,21 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 		/// <returns>the protocol name (BusCategory.ProtocolName) for FDT2</returns>
 		private static string ProtocolName(string guidString, XmlAttributeCollection attribs)
 		{
-			string metaText = HumanReadableNameResolver.GetWellKnownNameForBusCategory(guidString);
+			string protocolName = HumanReadableNameResolver.GetWellKnownNameForBusCategory(guidString);
 			// FDT 1.2 allows vendor specific names
-			if (metaText == guidString)
+			if (protocolName == guidString)
 			{
 				XmlAttribute vendorIdAttrib = attribs["VendorId"];
 				if (vendorIdAttrib == null || string.IsNullOrEmpty(vendorIdAttrib.Value))
 				{
-					metaText = string.Empty;
+					protocolName = string.Empty;
 				}
 				if (vendorIdAttrib != null && false == string.IsNullOrEmpty(vendorIdAttrib.Value))
 				{
-					metaText = vendorIdAttrib.Value;
+					protocolName = vendorIdAttrib.Value;
 				}
 			}
-			return metaText;
+			return protocolName;
 		}
 	}
 }
