@@ -78,8 +78,8 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
 			document.LoadXml(xmlDescription);
 
 			// Select all nodes
-			string ixPath = isDevice ? "//FDT:DTMDeviceType/FDT:Icons/FDT:DTMIcon" : "//FDT:BusCategory/FDT:Icon";
-			XmlNodeList iconNodes = document.SelectNodes(ixPath, nsMgr);
+			string iconXPath = isDevice ? "//FDT:DTMDeviceType/FDT:Icons/FDT:DTMIcon" : "//FDT:BusCategory/FDT:Icon";
+			XmlNodeList iconNodes = document.SelectNodes(iconXPath, nsMgr);
 			if (iconNodes == null || iconNodes.Count == 0)
 			{
 				return;

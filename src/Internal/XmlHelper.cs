@@ -17,7 +17,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
                 var elementName = isCommDtm ? "CommunicationDtmDeviceTypeInfo" : "FieldDeviceDeviceTypeInfo";
                 var unversionedNamespaceUri = "http://www.landezo.com/namespaces/DTMDeviceTypeInfo/Fdt1.3.5x";
                 var wellformedXml = "<DTMDeviceTypeInfo" + " xmlns=\"" + unversionedNamespaceUri + "\" " + "xmlns:variableTableSchema=\"http://www.landezo.com/namespaces/VariableTableXMLSchema/Fdt1.3.5x\" " + "fdt:version=\"1.2\" xmlns:fdt=\"http://www.landezo.com/fdt\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" dtmVersion=\"\">";
-                var someOtherElement = "<DeviceIcon deviceType=\"0\" path=\"Topology.ico\" id=\"MyIconId\"/>";
+                var deviceIconElement = "<DeviceIcon deviceType=\"0\" path=\"Topology.ico\" id=\"MyIconId\"/>";
                 var closingElements = "</FieldDeviceDeviceTypeInfo>";
 
                 if (isCommDtm)
@@ -26,7 +26,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
                     elementName = "FieldDeviceDeviceTypeInfo";
                     wellformedXml += "<" + elementName + ">";
                 }
-                wellformedXml += "<" + elementName + ">" + content + someOtherElement + closingElements + (isCommDtm ? closingElements : string.Empty) + "</DTMDeviceTypeInfo>";
+                wellformedXml += "<" + elementName + ">" + content + deviceIconElement + closingElements + (isCommDtm ? closingElements : string.Empty) + "</DTMDeviceTypeInfo>";
 
                 content = wellformedXml;
             }
