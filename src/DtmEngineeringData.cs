@@ -27,7 +27,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320
 		[DataMember(Name = "pt")]
 		private string _xmlParameterTag;
 		/// <summary>
-		/// The bus
+		/// The FDT1 bus addresses.
 		/// </summary>
 		[DataMember(Name = "ba1")]
 		private List<BusAddressData> _busAddressesFdt1;

@@ -140,7 +140,6 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320.Internal
                     return; // Validation can be switched off by not specifying a hash calculator.
 
                 if (hash != _hash)
-
                     throw new DataCorruptionException(null, "The persisnted data is corrupt. Type information: " + SourceType);
             }
 
