@@ -15,7 +15,7 @@ namespace OEMFDTContainer.Runtime.Persistence.Version320
         CommChannelNode = 1,
 
         /// <summary>
-        /// The DTM, like a dictionary.
+        /// The DTM.
         /// </summary>
         DTMNode = 2,
     }
